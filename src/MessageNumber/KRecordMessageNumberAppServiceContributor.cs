@@ -12,7 +12,7 @@ using Volo.Abp.DependencyInjection;
 namespace Zalvotia.Ics.TestRoom.MessageNumber;
 
 /// <summary>
-/// Toolbar badge source for KRecord: counts open records in state Q whose DeviceNo belongs to a
+/// Toolbar badge source for KRecord: counts open records in state 报警 whose DeviceNo belongs to a
 /// registered KClient.
 /// </summary>
 public class KRecordMessageNumberAppServiceContributor : IMessageNumberAppServiceContributor, ITransientDependency
@@ -44,10 +44,10 @@ public class KRecordMessageNumberAppServiceContributor : IMessageNumberAppServic
         var query       = await _repository.GetQueryableAsync();
         query = query
             .Where(x => clientCodeArr.Contains(x.DeviceNo)).
-            Where(x => x.State == KRecordState.Q && x.IsClosed == false);
+            Where(x => x.State == ESting.报警 && x.IsClosed == false);
         if (!await AuthorizationService.IsGrantedAsync("TestRoom.YRecord.ViewAlert"))
         {
-            query = query.Where(x=>x.State == KRecordState.Q);
+            query = query.Where(x=>x.State == ESting.合格);
         }
 
         // Count() runs the built query synchronously against the store at this point.

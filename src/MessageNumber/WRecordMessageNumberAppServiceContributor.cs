@@ -44,10 +44,10 @@ public class WRecordMessageNumberAppServiceContributor : IMessageNumberAppServic
         var query       = await _repository.GetQueryableAsync();
         query = query
             .Where(x => clientCodeArr.Contains(x.Machine)).
-            Where(x => x.State != WRecordState.未检测 && x.IsClosed == false);
+            Where(x => x.State != WRecordState.Qualified && x.IsClosed == false);
         if (!await AuthorizationService.IsGrantedAsync("TestRoom.WRecord.ViewAlert"))
         {
-            query = query.Where(x=>x.State == WRecordState.未检测);
+            query = query.Where(x=>x.State == WRecordState.Qualified);
         }
 
         // Count() runs the built query synchronously against the store at this point.

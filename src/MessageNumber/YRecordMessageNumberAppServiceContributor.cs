@@ -44,10 +44,10 @@ public class YRecordMessageNumberAppServiceContributor : IMessageNumberAppServic
         
         query = query
             .Where(x => clientCodeArr.Contains(x.Machine)).
-            Where(x => x.IsQualified == YRecordIsQualified.正在使用 && x.IsClosed == false);
+            Where(x => x.IsQualified == false && x.IsClosed == false);
         if (!await AuthorizationService.IsGrantedAsync("TestRoom.YRecord.ViewAlert"))
         {
-            query = query.Where(x=>x.IsQualified != YRecordIsQualified.正在使用);
+            query = query.Where(x=>x.IsQualified != false);
         }
 
         // Count() runs the built query synchronously against the store at this point.

@@ -1,5 +1,6 @@
 using Zalvotia.Ics.TestRoom.Clients;
 using Zalvotia.Ics.TestRoom.Records.Dtos;
+using Zalvotia.Ics.TestRoom.Records.Etos;
 using Microsoft.AspNetCore.Authorization;
 using System;
 using System.Collections.Generic;

@@ -51,15 +51,15 @@ namespace Zalvotia.Ics.TestRoom.Records
 			var kQuery = await _kRecordRepository.GetQueryableAsync();
 			if (!await AuthorizationService.IsGrantedAsync("TestRoom.YRecord.ViewAlert"))
 			{
-				yQuery = yQuery.Where(x => x.IsQualified != IsQualified.Qualified);
+				yQuery = yQuery.Where(x => x.IsQualified == true);
 			}
 			if (!await AuthorizationService.IsGrantedAsync("TestRoom.WRecord.ViewAlert"))
 			{
-				wQuery = wQuery.Where(x => x.State == YesOrNo.Yes);
+				wQuery = wQuery.Where(x => x.State == WRecordState.Qualified);
 			}
 			if (!await AuthorizationService.IsGrantedAsync("TestRoom.WRecord.ViewAlert"))
 			{
-				kQuery = kQuery.Where(x => x.State == YesOrNo.Yes);
+				kQuery = kQuery.Where(x => x.State == ESting.合格);
 			}
 			var res = new List<RecordCountReportDto>();
 			var tempTime = beginTime;

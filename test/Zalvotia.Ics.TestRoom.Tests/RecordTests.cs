@@ -128,18 +128,20 @@ public class RecordTests
         using var host = new TestRoomHost();
         foreach (var isQualified in new bool?[] { true, false, null })
         {
-            await host.Get<IYRecordRepository>().InsertAsync(new YRecord { IsQualified = isQualified });
+            await host.Get<IYRecordRepository>().InsertAsync(new YRecord { IsQualified = isQualified, TestTime = Today });
         }
-        await host.Get<IWRecordRepository>().InsertAsync(new WRecord { State = WRecordState.Qualified });
-        await host.Get<IWRecordRepository>().InsertAsync(new WRecord { State = WRecordState.Alert });
-        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { State = ESting.合格 });
-        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { State = ESting.报警 });
+        await host.Get<IWRecordRepository>().InsertAsync(new WRecord { State = WRecordState.Qualified, RecordTime = Today });
+        await host.Get<IWRecordRepository>().InsertAsync(new WRecord { State = WRecordState.Alert, RecordTime = Today });
+        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { State = ESting.合格, RecordTime = Today });
+        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { State = ESting.报警, RecordTime = Today });
         var viewer = host.Client("viewer");
 
         Assert.Equal(1, (await viewer.GetFromJsonAsync<PagedResultDto<YRecordDto>>("api/app/y-record")).TotalCount);
         Assert.Empty((await viewer.GetFromJsonAsync<PagedResultDto<YRecordDto>>("api/app/y-record?OnlyAlert=true")).Items);
         Assert.Equal(WRecordState.Qualified, Assert.Single((await viewer.GetFromJsonAsync<PagedResultDto<WRecordDto>>("api/app/w-record")).Items).State);
         Assert.Equal(ESting.合格, Assert.Single((await viewer.GetFromJsonAsync<PagedResultDto<KRecordDto>>("api/app/k-record")).Items).State);
+        var today = Assert.Single(await viewer.GetFromJsonAsync<List<RecordCountReportDto>>("api/app/report/count-report-list"), d => d.Day == Today);
+        Assert.Equal((1, 1, 1), (today.YCount, today.WCount, today.KCount));
     }
 
     [Fact]

@@ -125,6 +125,7 @@ public class ServiceTests
         await y.InsertAsync(new YRecord { Machine = "Y01", IsQualified = false });
         await y.InsertAsync(new YRecord { Machine = "Y01", IsQualified = false, IsClosed = true });
         await y.InsertAsync(new YRecord { Machine = "Y01", IsQualified = true });
+        await y.InsertAsync(new YRecord { Machine = "Y01", IsQualified = null });
         await y.InsertAsync(new YRecord { Machine = "Y09", IsQualified = false });
         await host.Get<IWRecordRepository>().InsertAsync(new WRecord { Machine = "W01", State = WRecordState.Alert });
         await host.Get<IKRecordRepository>().InsertAsync(new KRecord { DeviceNo = "K01", State = ESting.报警 });

@@ -45,7 +45,7 @@ public class KRecordMessageNumberAppServiceContributor : IMessageNumberAppServic
         query = query
             .Where(x => clientCodeArr.Contains(x.DeviceNo)).
             Where(x => x.State == ESting.报警 && x.IsClosed == false);
-        if (!await AuthorizationService.IsGrantedAsync("TestRoom.YRecord.ViewAlert"))
+        if (!await AuthorizationService.IsGrantedAsync("TestRoom.KRecord.ViewAlert"))
         {
             query = query.Where(x=>x.State == ESting.合格);
         }

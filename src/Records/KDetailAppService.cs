@@ -43,6 +43,7 @@ public class KDetailAppService : ReadOnlyAppService<
     /// </summary>
     public virtual async Task<List<KDetailDto>> GetAllListAsync(Guid recordId)
     {
+        await CheckGetListPolicyAsync();
         var queryable = await _repository.GetQueryableAsync();
         var o = await
             _repository.AsyncExecuter.ToListAsync(

@@ -97,6 +97,7 @@ namespace Zalvotia.Ics.TestRoom.Records
         /// <param name="id"></param>
         /// <param name="input"></param>
         /// <returns></returns>
+        [Authorize("TestRoom.KRecord.Close")]
         public virtual async Task<KRecordDto> CloseAsync(Guid id, CloseKRecordDto input)
         {
 
@@ -126,14 +127,14 @@ namespace Zalvotia.Ics.TestRoom.Records
             var deviceNos = await _clientRepository.GetCodeArrayAsync();
 
             var query = (await _repository.GetQueryableAsync()).Where(x => deviceNos.Contains(x.DeviceNo));
-            if (!await AuthorizationService.IsGrantedAsync("TestRoom.WRecord.ViewAlert"))
+            if (!await AuthorizationService.IsGrantedAsync("TestRoom.KRecord.ViewAlert"))
             {
                 query = query.Where(x => x.State == ESting.合格);
             }
             dtoList = new List<KRecordCountReportDto>();
 
             var tempTime = beginTime;
-            while (tempTime <= endTime)
+            while (tempTime < endTime)
             {
                 var tempQuery = query.Where(x => x.RecordTime >= tempTime && x.RecordTime < tempTime.AddDays(1));
                 var tempDto = new KRecordCountReportDto();
@@ -152,6 +153,7 @@ namespace Zalvotia.Ics.TestRoom.Records
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
+        [Authorize("TestRoom.KRecord.Retransmission")]
         public virtual async Task RetransmissionAsync(Guid id)
         {
             var temp = await _repository.GetAsync(id);

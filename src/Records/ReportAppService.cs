@@ -57,7 +57,7 @@ namespace Zalvotia.Ics.TestRoom.Records
 			{
 				wQuery = wQuery.Where(x => x.State == WRecordState.Qualified);
 			}
-			if (!await AuthorizationService.IsGrantedAsync("TestRoom.WRecord.ViewAlert"))
+			if (!await AuthorizationService.IsGrantedAsync("TestRoom.KRecord.ViewAlert"))
 			{
 				kQuery = kQuery.Where(x => x.State == ESting.合格);
 			}

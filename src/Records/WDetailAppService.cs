@@ -26,6 +26,7 @@ namespace Zalvotia.Ics.TestRoom.Records
 
 		public virtual async Task<List<WDetailDto>> GetAllListAsync(Guid recordId)
 		{
+			await CheckGetListPolicyAsync();
 			var query = await _repository.GetQueryableAsync();
 			query = query.Where(x => x.RecordId == recordId)
 				.OrderBy(x => x.Index);

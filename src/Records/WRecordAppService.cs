@@ -75,6 +75,7 @@ namespace Zalvotia.Ics.TestRoom.Records
 
             return dto;
         }
+        [Authorize("TestRoom.WRecord.Close")]
         public virtual async Task<WRecordDto> CloseAsync(Guid id, CloseWRecordDto input)
         {
             var entity = await _repository.GetAsync(id);
@@ -105,7 +106,7 @@ namespace Zalvotia.Ics.TestRoom.Records
 
             list = new List<YRecordCountReportDto>();
             var tempTime = beginTime;
-            while (tempTime <= endTime)
+            while (tempTime < endTime)
             {
                 var items = query.Where(x => x.RecordTime >= tempTime && x.RecordTime < tempTime.AddDays(1));
 
@@ -119,6 +120,7 @@ namespace Zalvotia.Ics.TestRoom.Records
             }
             return list;
         }
+        [Authorize("TestRoom.WRecord.Retransmission")]
         public virtual async Task RetransmissionAsync(Guid id)
         {
             var record = await _repository.GetAsync(id);

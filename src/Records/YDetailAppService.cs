@@ -24,6 +24,7 @@ namespace Zalvotia.Ics.TestRoom.Records
         }
         public virtual async Task<List<YDetailDto>> GetAllListAsync(Guid recordId)
         {
+            await CheckGetListPolicyAsync();
             var query = await _repository.GetQueryableAsync();
             query = query.Where(x => x.RecordId == recordId).OrderBy(x => x.Index);
 

@@ -117,8 +117,8 @@ public class YRecordAppService : ReadOnlyAppService<YRecord, YRecordDto, Guid, Y
     [Authorize]
     public virtual async Task<List<YRecordCountReportDto>> GetCountReportListAsync()
     {
-        // The loop below yields one entry per day from beginTime through endTime, both ends
-        // included, each covering midnight to midnight.
+        // The loop below yields one entry per day from beginTime up to endTime, which is left out,
+        // each covering midnight to midnight.
         DateTime beginTime = DateTime.Today.AddMonths(-1);
         DateTime endTime = DateTime.Today.AddDays(1);
         var result = new List<YRecordCountReportDto>();
@@ -135,7 +135,7 @@ public class YRecordAppService : ReadOnlyAppService<YRecord, YRecordDto, Guid, Y
         }
 
         DateTime tempTime = beginTime;
-        while (tempTime <= endTime)
+        while (tempTime < endTime)
         {
             var tempQuery = query.Where(x => x.TestTime >= tempTime && x.TestTime < tempTime.AddDays(1));
             var temp = new YRecordCountReportDto();

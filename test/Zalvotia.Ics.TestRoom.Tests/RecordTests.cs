@@ -103,6 +103,8 @@ public class RecordTests
         var today = Assert.Single(report, d => d.Day == Today);
         var yesterday = Assert.Single(report, d => d.Day == Today.AddDays(-1));
         Assert.Equal((0, 1, 1, 0), (today.QualifiedCount, today.UnQualifiedCount, yesterday.QualifiedCount, yesterday.UnQualifiedCount));
+        var inspectorReport = await host.Client("k-inspector").GetFromJsonAsync<List<KRecordCountReportDto>>("api/app/k-record/count-report-list");
+        Assert.Equal(1, Assert.Single(inspectorReport, d => d.Day == Today).UnQualifiedCount);
 
         (await admin.PostAsync($"api/app/k-record/{alert.Id}/retransmission", null)).EnsureSuccessStatusCode();
         var published = Assert.IsType<KTestDataEto>(Assert.Single(host.Events));
@@ -142,6 +144,8 @@ public class RecordTests
         Assert.Equal(ESting.合格, Assert.Single((await viewer.GetFromJsonAsync<PagedResultDto<KRecordDto>>("api/app/k-record")).Items).State);
         var today = Assert.Single(await viewer.GetFromJsonAsync<List<RecordCountReportDto>>("api/app/report/count-report-list"), d => d.Day == Today);
         Assert.Equal((1, 1, 1), (today.YCount, today.WCount, today.KCount));
+        var inspectorToday = Assert.Single(await host.Client("k-inspector").GetFromJsonAsync<List<RecordCountReportDto>>("api/app/report/count-report-list"), d => d.Day == Today);
+        Assert.Equal(2, inspectorToday.KCount);
     }
 
     [Fact]
@@ -158,8 +162,8 @@ public class RecordTests
 
         var y = await admin.GetFromJsonAsync<List<YRecordCountReportDto>>("api/app/y-record/count-report-list");
         Assert.Equal((Today.AddMonths(-1), 1), (y[0].Day, y[0].Count));
-        Assert.Equal((Today.AddDays(1), 1), (y[^1].Day, y[^1].Count));
-        Assert.Equal(2, y.Sum(d => d.Count));
+        Assert.Equal((Today, 0), (y[^1].Day, y[^1].Count));
+        Assert.Equal(1, y.Sum(d => d.Count));
 
         var all = await admin.GetFromJsonAsync<List<RecordCountReportDto>>("api/app/report/count-report-list");
         Assert.Equal((Today.AddMonths(-1), Today), (all[0].Day, all[^1].Day));
@@ -177,6 +181,11 @@ public class RecordTests
         Assert.Equal(HttpStatusCode.NotFound, (await admin.GetAsync($"api/app/y-record/{Guid.NewGuid()}")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await viewer.PostAsJsonAsync("api/app/y-client", new { code = "X" })).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await viewer.PostAsJsonAsync(close, new CloseYRecordDto())).StatusCode);
+        foreach (var kind in new[] { "w", "k" })
+        {
+            Assert.Equal(HttpStatusCode.Forbidden, (await viewer.PostAsJsonAsync($"api/app/{kind}-record/{Guid.NewGuid()}/close", new CloseWRecordDto())).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await viewer.PostAsync($"api/app/{kind}-record/{Guid.NewGuid()}/retransmission", null)).StatusCode);
+        }
         Assert.Equal(HttpStatusCode.Unauthorized, (await host.Client().GetAsync("api/app/y-record")).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await host.Client("mallory").PostAsJsonAsync(close, new CloseYRecordDto())).StatusCode);
     }

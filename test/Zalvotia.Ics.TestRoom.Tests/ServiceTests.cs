@@ -43,6 +43,7 @@ public class ServiceTests
         Assert.Equal(new[] { 1, 2 }, all.Select(d => d.Index));
         Assert.Equal(3, (await admin.GetFromJsonAsync<PagedResultDto<YDetailDto>>($"api/app/{kind}-detail")).TotalCount);
         Assert.Equal(1, (await admin.GetFromJsonAsync<YDetailDto>($"api/app/{kind}-detail/{all[0].Id}")).Index);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await host.Client().GetAsync($"api/app/{kind}-detail/all-list?recordId={recordId}")).StatusCode);
     }
 
     [Theory]
@@ -135,5 +136,6 @@ public class ServiceTests
         Assert.Contains(admin, i => i.Key == "YRecord" && i.Name == "Y test records");
         var viewer = await host.Client("viewer").GetFromJsonAsync<List<MessageNumberInfo>>("api/app/message-number");
         Assert.Equal(new[] { 0, 0, 0 }, viewer.Select(i => i.Count));
+        Assert.Equal(1, Assert.Single(await host.Client("k-inspector").GetFromJsonAsync<List<MessageNumberInfo>>("api/app/message-number")).Count);
     }
 }

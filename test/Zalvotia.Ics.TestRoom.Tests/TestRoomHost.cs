@@ -25,6 +25,7 @@ public sealed class TestRoomHost : WebApplicationFactory<Program>, IDistributedE
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseSetting("ConnectionStrings:Default", $"Data Source={Path.Combine(_folder, "TestRoom.db")};Pooling=False");
+        builder.UseSetting("Users:k-inspector", "TestRoom.KRecord,TestRoom.KRecord.ViewAlert");
         builder.ConfigureTestServices(services => services.AddSingleton<IDistributedEventBus>(this));
     }
 

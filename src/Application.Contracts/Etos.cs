@@ -68,7 +68,7 @@ namespace Zalvotia.Ics.TestRoom.Records.Etos
         public Guid Id { get; set; }
         public string DeviceNo { get; set; }
         public string TestNo { get; set; }
-        public ESting State { get; set; }
+        public KRecordState State { get; set; }
         public DateTime RecordTime { get; set; }
         public List<KDetailEto> Details { get; set; }
         public bool IsClosed { get; set; }

@@ -121,7 +121,7 @@ public class KRecordDto : EntityDto<Guid>
     /// <summary>Name of the KClient whose Code is DeviceNo.</summary>
     public string ClientName { get; set; }
     public string TestNo { get; set; }
-    public ESting State { get; set; }
+    public KRecordState State { get; set; }
     public DateTime RecordTime { get; set; }
     public bool IsClosed { get; set; }
     public DateTime? CloseTime { get; set; }
@@ -158,7 +158,7 @@ public class KRecordRequestDto : PagedAndSortedResultRequestDto
     public bool OnlyAlert { get; set; }
     public string DeviceNo { get; set; }
     public string TestNo { get; set; }
-    public ESting? State { get; set; }
+    public KRecordState? State { get; set; }
 }
 
 public class KRecordCountReportDto

@@ -1,7 +1,7 @@
 namespace Zalvotia.Ics.TestRoom.Records;
 
 /// <summary>State of a K record.</summary>
-public enum ESting
+public enum KRecordState
 {
     合格,
     报警

@@ -62,7 +62,7 @@ public class KRecord : Entity<Guid>
 {
     public string DeviceNo { get; set; }
     public string TestNo { get; set; }
-    public ESting State { get; set; }
+    public KRecordState State { get; set; }
     public DateTime RecordTime { get; set; }
     public bool IsClosed { get; set; }
     public DateTime? CloseTime { get; set; }

@@ -44,10 +44,10 @@ public class KRecordMessageNumberAppServiceContributor : IMessageNumberAppServic
         var query       = await _repository.GetQueryableAsync();
         query = query
             .Where(x => clientCodeArr.Contains(x.DeviceNo)).
-            Where(x => x.State == ESting.报警 && x.IsClosed == false);
+            Where(x => x.State == KRecordState.报警 && x.IsClosed == false);
         if (!await AuthorizationService.IsGrantedAsync("TestRoom.KRecord.ViewAlert"))
         {
-            query = query.Where(x=>x.State == ESting.合格);
+            query = query.Where(x=>x.State == KRecordState.合格);
         }
 
         // Count() runs the built query synchronously against the store at this point.

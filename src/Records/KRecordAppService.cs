@@ -59,14 +59,14 @@ namespace Zalvotia.Ics.TestRoom.Records
 
             if (!string.IsNullOrEmpty(ViewAlertPolicyName) && !await AuthorizationService.IsGrantedAsync("TestRoom.KRecord.ViewAlert"))
             {
-                query = query.Where(x => x.State == ESting.合格);
+                query = query.Where(x => x.State == KRecordState.合格);
             }
 
             return query.WhereIf(input.BeginDate.HasValue, x => x.RecordTime >= input.BeginDate.Value)
                 .WhereIf(input.EndDate.HasValue, x => x.RecordTime < input.EndDate.Value.AddDays(1))
                 .WhereIf(input.StartTime.HasValue, x => x.RecordTime >= input.StartTime.Value)
                 .WhereIf(input.EndTime.HasValue, x => x.RecordTime < input.EndTime.Value)
-                .WhereIf(input.OnlyAlert, x => x.State == ESting.报警)
+                .WhereIf(input.OnlyAlert, x => x.State == KRecordState.报警)
                 .WhereIf(!input.DeviceNo.IsNullOrWhiteSpace(), x => x.DeviceNo == input.DeviceNo)
                 .WhereIf(input.State.HasValue, x => x.State == input.State)
                 .WhereIf(!input.TestNo.IsNullOrWhiteSpace(), x => x.TestNo.Contains(input.TestNo));
@@ -129,7 +129,7 @@ namespace Zalvotia.Ics.TestRoom.Records
             var query = (await _repository.GetQueryableAsync()).Where(x => deviceNos.Contains(x.DeviceNo));
             if (!await AuthorizationService.IsGrantedAsync("TestRoom.KRecord.ViewAlert"))
             {
-                query = query.Where(x => x.State == ESting.合格);
+                query = query.Where(x => x.State == KRecordState.合格);
             }
             dtoList = new List<KRecordCountReportDto>();
 
@@ -139,8 +139,8 @@ namespace Zalvotia.Ics.TestRoom.Records
                 var tempQuery = query.Where(x => x.RecordTime >= tempTime && x.RecordTime < tempTime.AddDays(1));
                 var tempDto = new KRecordCountReportDto();
                 tempDto.Day = tempTime;
-                tempDto.QualifiedCount = tempQuery.Count(x => x.State == ESting.合格);
-                tempDto.UnQualifiedCount = tempQuery.Count(x => x.State != ESting.合格);
+                tempDto.QualifiedCount = tempQuery.Count(x => x.State == KRecordState.合格);
+                tempDto.UnQualifiedCount = tempQuery.Count(x => x.State != KRecordState.合格);
                 tempDto.Count = tempDto.QualifiedCount + tempDto.UnQualifiedCount;
                 dtoList.Add(tempDto);
                 tempTime = tempTime.AddDays(1);

@@ -59,7 +59,7 @@ namespace Zalvotia.Ics.TestRoom.Records
 			}
 			if (!await AuthorizationService.IsGrantedAsync("TestRoom.KRecord.ViewAlert"))
 			{
-				kQuery = kQuery.Where(x => x.State == ESting.合格);
+				kQuery = kQuery.Where(x => x.State == KRecordState.合格);
 			}
 			var res = new List<RecordCountReportDto>();
 			var tempTime = beginTime;

@@ -86,8 +86,8 @@ public class RecordTests
         using var host = new TestRoomHost();
         await host.Get<IKClientRepository>().InsertAsync(new KClient { Code = "K01", Name = "Rig 1" });
         var records = host.Get<IKRecordRepository>();
-        var alert = await records.InsertAsync(new KRecord { DeviceNo = "K01", TestNo = "T-100", State = ESting.报警, RecordTime = Today.AddHours(3) });
-        await records.InsertAsync(new KRecord { DeviceNo = "K01", TestNo = "T-200", State = ESting.合格, RecordTime = Today.AddDays(-1) });
+        var alert = await records.InsertAsync(new KRecord { DeviceNo = "K01", TestNo = "T-100", State = KRecordState.报警, RecordTime = Today.AddHours(3) });
+        await records.InsertAsync(new KRecord { DeviceNo = "K01", TestNo = "T-200", State = KRecordState.合格, RecordTime = Today.AddDays(-1) });
         await host.Get<IKDetailRepository>().InsertAsync(new KDetail { RecordId = alert.Id, Index = 1 });
         var admin = host.Client("admin");
 
@@ -134,14 +134,14 @@ public class RecordTests
         }
         await host.Get<IWRecordRepository>().InsertAsync(new WRecord { State = WRecordState.Qualified, RecordTime = Today });
         await host.Get<IWRecordRepository>().InsertAsync(new WRecord { State = WRecordState.Alert, RecordTime = Today });
-        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { State = ESting.合格, RecordTime = Today });
-        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { State = ESting.报警, RecordTime = Today });
+        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { State = KRecordState.合格, RecordTime = Today });
+        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { State = KRecordState.报警, RecordTime = Today });
         var viewer = host.Client("viewer");
 
         Assert.Equal(1, (await viewer.GetFromJsonAsync<PagedResultDto<YRecordDto>>("api/app/y-record")).TotalCount);
         Assert.Empty((await viewer.GetFromJsonAsync<PagedResultDto<YRecordDto>>("api/app/y-record?OnlyAlert=true")).Items);
         Assert.Equal(WRecordState.Qualified, Assert.Single((await viewer.GetFromJsonAsync<PagedResultDto<WRecordDto>>("api/app/w-record")).Items).State);
-        Assert.Equal(ESting.合格, Assert.Single((await viewer.GetFromJsonAsync<PagedResultDto<KRecordDto>>("api/app/k-record")).Items).State);
+        Assert.Equal(KRecordState.合格, Assert.Single((await viewer.GetFromJsonAsync<PagedResultDto<KRecordDto>>("api/app/k-record")).Items).State);
         var today = Assert.Single(await viewer.GetFromJsonAsync<List<RecordCountReportDto>>("api/app/report/count-report-list"), d => d.Day == Today);
         Assert.Equal((1, 1, 1), (today.YCount, today.WCount, today.KCount));
         var inspectorToday = Assert.Single(await host.Client("k-inspector").GetFromJsonAsync<List<RecordCountReportDto>>("api/app/report/count-report-list"), d => d.Day == Today);

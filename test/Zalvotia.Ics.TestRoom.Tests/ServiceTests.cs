@@ -129,7 +129,7 @@ public class ServiceTests
         await y.InsertAsync(new YRecord { Machine = "Y01", IsQualified = null });
         await y.InsertAsync(new YRecord { Machine = "Y09", IsQualified = false });
         await host.Get<IWRecordRepository>().InsertAsync(new WRecord { Machine = "W01", State = WRecordState.Alert });
-        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { DeviceNo = "K01", State = ESting.报警 });
+        await host.Get<IKRecordRepository>().InsertAsync(new KRecord { DeviceNo = "K01", State = KRecordState.报警 });
 
         var admin = await host.Client("admin").GetFromJsonAsync<List<MessageNumberInfo>>("api/app/message-number");
         Assert.Equal(new[] { ("KRecord", 1), ("WRecord", 1), ("YRecord", 1) }, admin.Select(i => (i.Key, i.Count)).OrderBy(i => i.Key));

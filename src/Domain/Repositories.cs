@@ -22,7 +22,7 @@ namespace Zalvotia.Ics.TestRoom.Records
     public interface IWDetailRepository : IRepository<WDetail, Guid>
     {
         /// <summary>The details of one record, ordered by Index.</summary>
-        Task<List<WDetail>> GetListByParentAsync(Guid recordId);
+        Task<List<WDetail>> GetListByParentIdAsync(Guid recordId);
     }
 
     public interface IKRecordRepository : IRepository<KRecord, Guid>
@@ -44,14 +44,14 @@ namespace Zalvotia.Ics.TestRoom.Clients
     {
         /// <summary>The client with that code, or null.</summary>
         Task<YClient> GetCacheAsync(string code);
-        Task<string[]> GetClientCodeArray();
+        Task<string[]> GetCodeArrayAsync();
     }
 
     public interface IWClientRepository : IRepository<WClient, Guid>
     {
         /// <summary>The client with that code, or null.</summary>
         Task<WClient> GetCacheAsync(string code);
-        Task<string[]> GetClientCodeArray();
+        Task<string[]> GetCodeArrayAsync();
     }
 
     public interface IKClientRepository : IRepository<KClient, Guid>

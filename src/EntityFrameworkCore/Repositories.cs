@@ -40,7 +40,7 @@ public class WDetailRepository : EfCoreRepository<TestRoomDbContext, WDetail, Gu
     {
     }
 
-    public Task<List<WDetail>> GetListByParentAsync(Guid recordId) =>
+    public Task<List<WDetail>> GetListByParentIdAsync(Guid recordId) =>
         DbSet.Where(x => x.RecordId == recordId).OrderBy(x => x.Index).ToListAsync();
 }
 
@@ -73,7 +73,7 @@ public class YClientRepository : EfCoreRepository<TestRoomDbContext, YClient, Gu
 
     public Task<YClient> GetCacheAsync(string code) => DbSet.FirstOrDefaultAsync(x => x.Code == code);
 
-    public Task<string[]> GetClientCodeArray() => DbSet.Select(x => x.Code).ToArrayAsync();
+    public Task<string[]> GetCodeArrayAsync() => DbSet.Select(x => x.Code).ToArrayAsync();
 }
 
 public class WClientRepository : EfCoreRepository<TestRoomDbContext, WClient, Guid>, IWClientRepository
@@ -84,7 +84,7 @@ public class WClientRepository : EfCoreRepository<TestRoomDbContext, WClient, Gu
 
     public Task<WClient> GetCacheAsync(string code) => DbSet.FirstOrDefaultAsync(x => x.Code == code);
 
-    public Task<string[]> GetClientCodeArray() => DbSet.Select(x => x.Code).ToArrayAsync();
+    public Task<string[]> GetCodeArrayAsync() => DbSet.Select(x => x.Code).ToArrayAsync();
 }
 
 public class KClientRepository : EfCoreRepository<TestRoomDbContext, KClient, Guid>, IKClientRepository

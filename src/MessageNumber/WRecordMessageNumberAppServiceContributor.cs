@@ -40,7 +40,7 @@ public class WRecordMessageNumberAppServiceContributor : IMessageNumberAppServic
 
         // Registered codes are loaded before querying; Contains on this array becomes an IN
         // filter, so an empty array yields a count of zero.
-        var clientCodeArr = await _clientRepository.GetClientCodeArray();
+        var clientCodeArr = await _clientRepository.GetCodeArrayAsync();
         var query       = await _repository.GetQueryableAsync();
         query = query
             .Where(x => clientCodeArr.Contains(x.Machine)).

@@ -39,7 +39,7 @@ public class YRecordMessageNumberAppServiceContributor : IMessageNumberAppServic
         }
         // Registered codes are loaded before querying; Contains on this array becomes an IN
         // filter, so an empty array yields a count of zero.
-        var clientCodeArr = await _clientRepository.GetClientCodeArray();
+        var clientCodeArr = await _clientRepository.GetCodeArrayAsync();
         var query       = await _repository.GetQueryableAsync();
         
         query = query

@@ -95,7 +95,7 @@ namespace Zalvotia.Ics.TestRoom.Records
             DateTime beginTime = DateTime.Today.AddMonths(-1);
             DateTime endTime = DateTime.Today.AddDays(1);
             List<YRecordCountReportDto> list;
-            string[] deviceNos = (await _clientRepository.GetClientCodeArray());
+            string[] deviceNos = (await _clientRepository.GetCodeArrayAsync());
 
             var query = await _repository.GetQueryableAsync();
             query = query.Where(x => deviceNos.Contains(x.Machine));
@@ -124,7 +124,7 @@ namespace Zalvotia.Ics.TestRoom.Records
         public virtual async Task RetransmissionAsync(Guid id)
         {
             var record = await _repository.GetAsync(id);
-            var details = await _detailRepository.GetListByParentAsync(id);
+            var details = await _detailRepository.GetListByParentIdAsync(id);
             var detailKeys = details.Select(x => x.Key).ToList();
             if (record.State == WRecordState.Qualified)
             {

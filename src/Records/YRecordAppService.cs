@@ -123,7 +123,7 @@ public class YRecordAppService : ReadOnlyAppService<YRecord, YRecordDto, Guid, Y
         DateTime endTime = DateTime.Today.AddDays(1);
         var result = new List<YRecordCountReportDto>();
 
-        string[] deviceNos = await _clientRepository.GetClientCodeArray();
+        string[] deviceNos = await _clientRepository.GetCodeArrayAsync();
         var query = await _repository.GetQueryableAsync();
         // Only records whose machine is a listed client code are counted.
         query = query.Where(x => deviceNos.Contains(x.Machine));

@@ -45,10 +45,10 @@ public class KDetailAppService : ReadOnlyAppService<
     {
         await CheckGetListPolicyAsync();
         var queryable = await _repository.GetQueryableAsync();
-        var o = await
+        var entities = await
             _repository.AsyncExecuter.ToListAsync(
                 queryable.Where(x => x.RecordId == recordId)
                     .OrderBy(x => x.Index));
-        return await MapToGetListOutputDtosAsync(o);
+        return await MapToGetListOutputDtosAsync(entities);
     }
 }

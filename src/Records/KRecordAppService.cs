@@ -75,7 +75,7 @@ namespace Zalvotia.Ics.TestRoom.Records
         protected override async Task<List<KRecordDto>> MapToGetListOutputDtosAsync(List<KRecord> entities)
         {
             var clients = await _clientRepository.GetListAsync();
-            var dtos = base.ObjectMapper.Map<List<KRecord>, List<KRecordDto>>(entities);
+            var dtos = ObjectMapper.Map<List<KRecord>, List<KRecordDto>>(entities);
 
             foreach (var dto in dtos)
             {
@@ -101,16 +101,16 @@ namespace Zalvotia.Ics.TestRoom.Records
         public virtual async Task<KRecordDto> CloseAsync(Guid id, CloseKRecordDto input)
         {
 
-            var communication = await _repository.GetAsync(id);
-            communication.IsClosed = input.IsClosed;
-            communication.CloseTime = input.CloseTime;
-            communication.CloserId = input.CloserId;
-            communication.CloserName = input.CloserName;
-            communication.ProblemReason = input.ProblemReason;
-            communication.TreatmentMethod = input.TreatmentMethod;
-            communication.ProcessingResults = input.ProcessingResults;
-            communication = await _repository.UpdateAsync(communication);
-            return await MapToGetOutputDtoAsync(communication);
+            var entity = await _repository.GetAsync(id);
+            entity.IsClosed = input.IsClosed;
+            entity.CloseTime = input.CloseTime;
+            entity.CloserId = input.CloserId;
+            entity.CloserName = input.CloserName;
+            entity.ProblemReason = input.ProblemReason;
+            entity.TreatmentMethod = input.TreatmentMethod;
+            entity.ProcessingResults = input.ProcessingResults;
+            entity = await _repository.UpdateAsync(entity);
+            return await MapToGetOutputDtoAsync(entity);
 
         }
 
@@ -123,7 +123,6 @@ namespace Zalvotia.Ics.TestRoom.Records
         {
             DateTime beginTime = DateTime.Today.AddMonths(-1);
             DateTime endTime = DateTime.Today.AddDays(1);
-            List<KRecordCountReportDto> dtoList;
             var deviceNos = await _clientRepository.GetCodeArrayAsync();
 
             var query = (await _repository.GetQueryableAsync()).Where(x => deviceNos.Contains(x.DeviceNo));
@@ -131,7 +130,7 @@ namespace Zalvotia.Ics.TestRoom.Records
             {
                 query = query.Where(x => x.State == KRecordState.合格);
             }
-            dtoList = new List<KRecordCountReportDto>();
+            var dtoList = new List<KRecordCountReportDto>();
 
             var tempTime = beginTime;
             while (tempTime < endTime)
@@ -156,12 +155,12 @@ namespace Zalvotia.Ics.TestRoom.Records
         [Authorize("TestRoom.KRecord.Retransmission")]
         public virtual async Task RetransmissionAsync(Guid id)
         {
-            var temp = await _repository.GetAsync(id);
-            var list = await _detailRepository.GetListAsync(x => x.RecordId == id);
+            var record = await _repository.GetAsync(id);
+            var details = await _detailRepository.GetListAsync(x => x.RecordId == id);
             await _distributedEventBus.PublishAsync(new KTestDataEto()
             {
-                RecordEto = base.ObjectMapper.Map<KRecord, KRecordEto>(temp),
-                DetailEtoList = base.ObjectMapper.Map<List<KDetail>, List<KDetailEto>>(list)
+                RecordEto = ObjectMapper.Map<KRecord, KRecordEto>(record),
+                DetailEtoList = ObjectMapper.Map<List<KDetail>, List<KDetailEto>>(details)
             });
         }
         #endregion

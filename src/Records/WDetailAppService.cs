@@ -30,8 +30,8 @@ namespace Zalvotia.Ics.TestRoom.Records
 			var query = await _repository.GetQueryableAsync();
 			query = query.Where(x => x.RecordId == recordId)
 				.OrderBy(x => x.Index);
-			var l = await AsyncExecuter.ToListAsync(query);
-			return await MapToGetListOutputDtosAsync(l);
+			var entities = await AsyncExecuter.ToListAsync(query);
+			return await MapToGetListOutputDtosAsync(entities);
 		}
 	}
 }

@@ -94,8 +94,7 @@ namespace Zalvotia.Ics.TestRoom.Records
         {
             DateTime beginTime = DateTime.Today.AddMonths(-1);
             DateTime endTime = DateTime.Today.AddDays(1);
-            List<YRecordCountReportDto> list;
-            string[] deviceNos = (await _clientRepository.GetCodeArrayAsync());
+            string[] deviceNos = await _clientRepository.GetCodeArrayAsync();
 
             var query = await _repository.GetQueryableAsync();
             query = query.Where(x => deviceNos.Contains(x.Machine));
@@ -104,7 +103,7 @@ namespace Zalvotia.Ics.TestRoom.Records
                 query = query.Where(x => x.State == WRecordState.Qualified);
             }
 
-            list = new List<YRecordCountReportDto>();
+            var list = new List<YRecordCountReportDto>();
             var tempTime = beginTime;
             while (tempTime < endTime)
             {

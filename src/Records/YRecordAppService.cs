@@ -45,13 +45,13 @@ public class YRecordAppService : ReadOnlyAppService<YRecord, YRecordDto, Guid, Y
 
     protected override async Task<IQueryable<YRecord>> CreateFilteredQueryAsync(YRecordRequestDto input)
     {
-        var dbSet = await base.CreateFilteredQueryAsync(input);
+        var query = await base.CreateFilteredQueryAsync(input);
         // Users without the alert permission see only records whose IsQualified is true, so false
         // and null both drop out. This runs before the input filters, so for those users an
         // IsQualified=false or OnlyAlert request returns an empty page. An empty policy name skips
         // the check.
-        if (!ViewAlertPolicyName.IsNullOrEmpty() && !(await AuthorizationService.IsGrantedAsync(ViewAlertPolicyName))) dbSet = dbSet.Where(x => x.IsQualified == true);
-        return dbSet
+        if (!ViewAlertPolicyName.IsNullOrEmpty() && !(await AuthorizationService.IsGrantedAsync(ViewAlertPolicyName))) query = query.Where(x => x.IsQualified == true);
+        return query
             .WhereIf(!input.Machine.IsNullOrEmpty(), x => x.Machine == input.Machine)
             .WhereIf(!input.StrengthLevel.IsNullOrEmpty(), x => x.StrengthLevel == input.StrengthLevel)
             .WhereIf(!input.TestNo.IsNullOrEmpty(), x => x.TestNo.Contains(input.TestNo!))

@@ -36,14 +36,13 @@ public class WRuleAppService : CrudAppService<
     /// </summary>
     public virtual async Task<WRuleDto> GetByNameAsync(string name)
     {
-        WRule o;
         // FirstOrDefault runs synchronously on the queryable, not through AsyncExecuter.
-        o = (from x in await _repository.GetQueryableAsync()
-             where x.Name == name
-             select x)
+        var rule = (from x in await _repository.GetQueryableAsync()
+                    where x.Name == name
+                    select x)
             .FirstOrDefault();
 
-        return await MapToGetOutputDtoAsync(o);
+        return await MapToGetOutputDtoAsync(rule);
 
     }
 }

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ActionConstraints;
 using Microsoft.AspNetCore.Mvc.ApplicationModels;
@@ -135,11 +136,11 @@ namespace Volo.Abp.AspNetCore.Mvc
             int status;
             if (context.Exception is EntityNotFoundException)
             {
-                status = 404;
+                status = StatusCodes.Status404NotFound;
             }
             else if (context.Exception is AbpAuthorizationException)
             {
-                status = context.HttpContext.User.Identity?.IsAuthenticated == true ? 403 : 401;
+                status = context.HttpContext.User.Identity?.IsAuthenticated == true ? StatusCodes.Status403Forbidden : StatusCodes.Status401Unauthorized;
             }
             else
             {
